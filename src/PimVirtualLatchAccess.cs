@@ -84,7 +84,7 @@ namespace Agilent.ObtPhysics
                     copyLen++;
                 copyLen = Math.Min(copyLen, buffer.Length);
 
-                Buffer.BlockCopy(buffer, 0, m_ValueArray, 0, copyLen);
+                Buffer.BlockCopy(buffer, 0, m_ValueArray, 0, Math.Min(copyLen * 8, m_ValueArray.Length));
                 
                 return true;
             }
@@ -101,7 +101,7 @@ namespace Agilent.ObtPhysics
                     copyLen++;
                 copyLen = Math.Min(copyLen, buffer.Length);
 
-                Buffer.BlockCopy(m_ValueArray, 0, buffer, 0, copyLen);
+                Buffer.BlockCopy(m_ValueArray, 0, buffer, 0, Math.Min(copyLen * 8, m_ValueArray.Length));
                 
                 return true;
             }
@@ -205,7 +205,7 @@ namespace Agilent.ObtPhysics
                     copyLen++;
                 copyLen = Math.Min(copyLen, count);
 
-                Buffer.BlockCopy(buffer, 0, m_ValueArray, (int)targetStartPos, copyLen);
+                Buffer.BlockCopy(buffer, 0, m_ValueArray, (int)targetStartPos, Math.Min(copyLen * 2, m_ValueArray.Length - (int)targetStartPos));
                 
                 return true;
             }
@@ -223,7 +223,7 @@ namespace Agilent.ObtPhysics
                     copyLen++;
                 copyLen = Math.Min(copyLen, count);
 
-                Buffer.BlockCopy(buffer, 0, m_ValueArray, (int)targetStartPos, copyLen);
+                Buffer.BlockCopy(buffer, 0, m_ValueArray, (int)targetStartPos, Math.Min(copyLen * 4, m_ValueArray.Length - (int)targetStartPos));
                 
                 return true;
             }
@@ -241,7 +241,7 @@ namespace Agilent.ObtPhysics
                     copyLen++;
                 copyLen = Math.Min(copyLen, count);
 
-                Buffer.BlockCopy(buffer, 0, m_ValueArray, (int)targetStartPos, copyLen);
+                Buffer.BlockCopy(buffer, 0, m_ValueArray, (int)targetStartPos, Math.Min(copyLen * 8, m_ValueArray.Length - (int)targetStartPos));
                 
                 return true;
             }
@@ -276,7 +276,7 @@ namespace Agilent.ObtPhysics
                     copyLen++;
                 copyLen = Math.Min(copyLen, buffer.Length);
 
-                Buffer.BlockCopy(buffer, 0, m_ValueArray, 0, copyLen);
+                Buffer.BlockCopy(buffer, 0, m_ValueArray, 0, Math.Min(copyLen * 2, m_ValueArray.Length));
                 
                 return true;
             }
@@ -294,7 +294,7 @@ namespace Agilent.ObtPhysics
                     copyLen++;
                 copyLen = Math.Min(copyLen, buffer.Length);
 
-                Buffer.BlockCopy(buffer, 0, m_ValueArray, 0, copyLen);
+                Buffer.BlockCopy(buffer, 0, m_ValueArray, 0, Math.Min(copyLen * 4, m_ValueArray.Length));
                 
                 return true;
             }
@@ -382,7 +382,7 @@ namespace Agilent.ObtPhysics
                     copyLen++;
                 copyLen = Math.Min(copyLen, count);
 
-                Buffer.BlockCopy(m_ValueArray, (int)targetStartPos, buffer, 0, copyLen);
+                Buffer.BlockCopy(m_ValueArray, (int)targetStartPos, buffer, 0, Math.Min(copyLen * 2, m_ValueArray.Length - (int)targetStartPos));
                 
                 return true;
             }
@@ -398,7 +398,7 @@ namespace Agilent.ObtPhysics
                     copyLen++;
                 copyLen = Math.Min(copyLen, count);
 
-                Buffer.BlockCopy(m_ValueArray, (int)targetStartPos, buffer, 0, copyLen);
+                Buffer.BlockCopy(m_ValueArray, (int)targetStartPos, buffer, 0, Math.Min(copyLen * 4, m_ValueArray.Length - (int)targetStartPos));
                 
                 return true;
             }
@@ -414,7 +414,7 @@ namespace Agilent.ObtPhysics
                     copyLen++;
                 copyLen = Math.Min(copyLen, count);
 
-                Buffer.BlockCopy(m_ValueArray, (int)targetStartPos, buffer, 0, copyLen);
+                Buffer.BlockCopy(m_ValueArray, (int)targetStartPos, buffer, 0, Math.Min(copyLen * 8, m_ValueArray.Length - (int)targetStartPos));
                 
                 return true;
             }
@@ -443,7 +443,7 @@ namespace Agilent.ObtPhysics
                     copyLen++;
                 copyLen = Math.Min(copyLen, buffer.Length);
 
-                Buffer.BlockCopy(m_ValueArray, 0, buffer, 0, copyLen);
+                Buffer.BlockCopy(m_ValueArray, 0, buffer, 0, Math.Min(copyLen * 2, m_ValueArray.Length));
                 
                 return true;
             }
@@ -459,7 +459,7 @@ namespace Agilent.ObtPhysics
                     copyLen++;
                 copyLen = Math.Min(copyLen, buffer.Length);
 
-                Buffer.BlockCopy(m_ValueArray, 0, buffer, 0, copyLen);
+                Buffer.BlockCopy(m_ValueArray, 0, buffer, 0, Math.Min(copyLen * 4, m_ValueArray.Length));
                 
                 return true;
             }

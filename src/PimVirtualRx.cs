@@ -117,6 +117,17 @@ namespace Agilent.ObtPhysics
         #region Constructors
         public PimVirtualRx()
         {
+            // Five interleaved I/Q pairs at 0, 10 and -80 dBm.
+            TESTDATA = new double[SIMULATED_TEST_DATA_SIZE] { ZERO_DBM, 0.0, 0.0, TEN_DBM, MINUS_EIGHTY_DBM, 0.0, 0.0, ZERO_DBM, TEN_DBM, 0.0 };
+            m_RandomNumberGenerator = new Random();
+            m_HeaderString = new string[] { "16,0,E441060107,00031000000,00,0,WDIF,0,0", "17,0,E441060108,00031000000,00,0,DownConverter,0,0" };
+            CalData = new Dictionary<int, double[]>();
+            m_ListOfThermometers = new string[] { "TEMP_SENSOR", "DC_A_TEMP" };
+            // The order matches the fields written by StoreHardwareStatisticsList.
+            HardwareStatisticsList = new string[] { "Calibrator Switch Cycles,", "Fixed Atten Cycles,",
+                        "AC/DC Switch Cycles,", "2dB #1 Mechanical Atten Cycles,", "2dB #2 Mechanical Atten Cycles,",
+                        "6dB #1 Mechanical Atten Cycles,", "10dB #1 Mechanical Atten Cycles,", "20dB #1 Mechanical Atten Cycles,",
+                        "30dB #1 Mechanical Atten Cycles,", "Time Of Last Reference Clock Output Alignment,", "Temperature Of Last Reference Clock Output Alignment," };
         }
         #endregion
 

@@ -5,44 +5,20 @@ using Agilent.SAPhysics.CRFSPlay;
 using Agilent.SAPhysics.PhysicsHardwareStatistics;
 using Agilent.SAPhysics.PowerServo;
 using HADS.SigGen;
-using Keysight.M9000.PowerSpectralEngine.Smu;
-using M9393;
-using M9393.ABus;
-using M9393.Common;
-using M9393.Extensions;
-using M9393.Source;
-using Physics.Dsp.Utils;
-using SAO.Emulator.BaseBuilder;
-using Seagull;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using Agilent.ObtPhysics.ModuleDriver.Interfaces;
 using Agilent.ObtPhysics.Mpa;
-using Agilent.ObtPhysics.PhyResources;
-using Agilent.SAPhysics.Interfaces21;
-using Agilent.SAPhysics.Utilities;
-using HwSimDriver.VirtualModule.Receiver;
-using M9383A.Common;
-using M9383A.Common.HWStatistics;
-using SystemDriverCommonLib;
-using ARBMemoryClass = M9393.Source.ARBMemoryClass;
 using Agilent.ObtPhysics.PimInterfaces;
-using Keysight.M9000.PowerSpectralEngine.Interface;
-using M9393.ICW;
 using Agilent.Physics;
 using Agilent.PhysicsServices;
 using Agilent.SAPhysics.Common;
-using Agilent.SAPhysics.Interfaces13;
-using Agilent.SAPhysics.Interfaces20;
-using Agilent.SAPhysics.SemUseCase;
 using Agilent.ObtPhysics.ModuleDriver.TRxModule;
 using Agilent.SAPhysics.Common.CalAndAlignment;
 using Agilent.SAPhysics.DSPSignal;
-using Agilent.SAPhysics.Interfaces23;
 
 namespace Agilent.ObtPhysics
 {
@@ -149,9 +125,7 @@ namespace Agilent.ObtPhysics
 
         public void PreviewStepSettleTimes(CRFSPlayParameters config, float[] sourceSettleTimes)
         {
-            // The array is created locally, at one entry per time step, and every step is given a
-            // 1 ms settle time.
-            sourceSettleTimes = new float[config.TimeStepData.Count];
+            // Every entry of the caller's array is given a 1 ms settle time.
             for (int i = 0; i < sourceSettleTimes.Length; i++ )
             {
                 sourceSettleTimes[i] = (float)(0.001f);
