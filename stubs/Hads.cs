@@ -29,8 +29,9 @@ namespace HADS
 
         public void insertError(ReportEnumType type, string message)
         {
-            Errors.Add(type + ": " + message);
-            Trace.WriteLine(type + ": " + message);
+            string error = type + ": " + message;
+            Errors.Add(error);
+            Trace.WriteLine(error);
         }
     }
 }
