@@ -54,7 +54,7 @@ namespace Agilent.ObtPhysics
                 // keeps value & 0xFFF, so 0x1234 is stored as 0x234.
                 if ((m_LatchDef.SizeInBits % 8) != 0)
                 {
-                    ulong maskValue = (UInt64)((1<<m_LatchDef.SizeInBits)-1);
+                    ulong maskValue = m_LatchDef.SizeInBits < 64 ? (1UL<<m_LatchDef.SizeInBits)-1 : UInt64.MaxValue;
                     value &= maskValue;
                 }
 
@@ -122,7 +122,7 @@ namespace Agilent.ObtPhysics
 
                 if ((m_LatchDef.SizeInBits % 8) != 0)
                 {
-                    UInt32 maskValue = (UInt32)((1<<m_LatchDef.SizeInBits)-1);
+                    UInt32 maskValue = m_LatchDef.SizeInBits < 32 ? (UInt32)((1<<m_LatchDef.SizeInBits)-1) : UInt32.MaxValue;
                     value &= maskValue;
                 }
 
@@ -155,7 +155,7 @@ namespace Agilent.ObtPhysics
 
                 if ((m_LatchDef.SizeInBits % 8) != 0)
                 {
-                    int maskValue = (int)((1<<m_LatchDef.SizeInBits)-1);
+                    int maskValue = m_LatchDef.SizeInBits < 32 ? (int)((1<<m_LatchDef.SizeInBits)-1) : -1;
                     value &= maskValue;
 
                 }

@@ -144,7 +144,7 @@ namespace Agilent.ObtPhysics
         {
             try
             {
-                System.IO.Stream FileStream = System.IO.File.OpenWrite(FileName);
+                using System.IO.Stream FileStream = System.IO.File.Create(FileName);
                 for (int i = 0; i < caldata.Length; i++)
                 {
                     // Each value is written as 8 bytes in BitConverter's native byte order, which

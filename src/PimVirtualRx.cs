@@ -1591,7 +1591,7 @@ namespace Agilent.ObtPhysics
         {
             try
             {
-                FileStream fs = File.OpenWrite(FileName);
+                using FileStream fs = File.OpenWrite(FileName);
                 // Each int is written as only its first 2 bytes of BitConverter output, and each
                 // double as 8 bytes. That is 9 * 2 + 2 * 8 = 34 bytes in this fixed order, which
                 // any reader must follow.

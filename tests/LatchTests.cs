@@ -46,6 +46,18 @@ namespace PimVirtualModules.Tests
             Assert.Equal(0x234UL, twelve.Value);
             twelve.Set(-1);
             Assert.Equal(0xFFFUL, twelve.Value);
+
+            // Widths past 32 bits keep every bit a value brings that fits the width.
+            var wide = Latch(36);
+            wide.Set(0xF123456789UL);
+            Assert.Equal(0x123456789UL, wide.Value);
+            wide.Set(0x87654321u);
+            Assert.Equal(0x87654321UL, wide.Value);
+            wide.Set(-1);
+            Assert.Equal(0xFFFFFFFFUL, wide.Value);
+            var widest = Latch(68);
+            widest.Set(0x123456789ABCDEFUL);
+            Assert.Equal(0x123456789ABCDEFUL, widest.Value);
         }
 
         [Fact]
@@ -90,6 +102,13 @@ namespace PimVirtualModules.Tests
             var bytes = new byte[5];
             forty.Get(bytes);
             Assert.Equal(new byte[] { 0x44, 0x08, 0x07, 0x06, 0x05 }, bytes);
+            forty.Set(1, new uint[] { 0xAABBCCDD }, 1);
+            forty.Get(1, words, 1);
+            Assert.Equal(0xAABBCCDDu, words[0]);
+            forty.Get(1, longs, 0);
+            Assert.Equal(0xAABBCCDD44UL, longs[0]);
+            forty.Get(shorts);
+            Assert.Equal(new ushort[] { 0xDD44, 0xBBCC }, shorts);
         }
 
         [Fact]

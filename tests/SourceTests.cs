@@ -259,6 +259,13 @@ namespace PimVirtualModules.Tests
             other.GetCalFileRangeValue(3006, 0, 4, out double[] values);
             Assert.Equal(new[] { 1.25, 2.5, -3.75, 0.0 }, values);
             Assert.Equal(0, other.GetCalFileSize(3007));
+
+            // A shorter write replaces the whole file.
+            var shorter = new PimVirtualSource();
+            shorter.SetCalFileValue(3006, 0, 9.5);
+            shorter.WriteCalFile(3006);
+            other.ReadCalFile(3006);
+            Assert.Equal(1, other.GetCalFileSize(3006));
         }
 
         [Fact]
