@@ -69,8 +69,8 @@ namespace Agilent.ObtPhysics
         private readonly double[] TESTDATA;
         private Random m_RandomNumberGenerator;
 
-        private const string m_HeadwareIDForWDIF = "16";
-        private const string m_HeadwareIDForDownConverter = "17";
+        private const string m_HardwareIDForWDIF = "16";
+        private const string m_HardwareIDForDownConverter = "17";
         private string[] m_HeaderString;
 
         private string[] HardwareStatisticsList;
@@ -658,7 +658,7 @@ namespace Agilent.ObtPhysics
         /// <summary>
         /// sets the Hardware Capability Container property.
         /// </summary>
-        /// <param name="hwCapabitlity"></param>
+        /// <param name="hwCapabilities"></param>
         /// <param name="hwConstructInfo"></param>
         public void GetCapabilities(ref HWCapabilitiesContainer hwCapabilities, HWConstructInfo hwConstructInfo)
         {
@@ -732,7 +732,7 @@ namespace Agilent.ObtPhysics
 
             //For triggering... for now simulated with FEC's -
 
-            TriggerSource[] PIM_TriggerSryce = {  TriggerSource.Immediate,
+            TriggerSource[] PIM_TriggerSources = {  TriggerSource.Immediate,
                                                   TriggerSource.External0,
                                                   TriggerSource.Video,
                                                   TriggerSource.RfBurst
@@ -748,9 +748,9 @@ namespace Agilent.ObtPhysics
             double MinRFBlevel = -100;
             double MaxRFBlevel = 100;
 
-            List<BaseTriggerCapabilities> trigCapabilities = new List<BaseTriggerCapabilities>(PIM_TriggerSryce.Length);
+            List<BaseTriggerCapabilities> trigCapabilities = new List<BaseTriggerCapabilities>(PIM_TriggerSources.Length);
 
-            foreach (TriggerSource type in PIM_TriggerSryce)
+            foreach (TriggerSource type in PIM_TriggerSources)
             {
                 BaseTriggerCapabilities capabilities = null;
                 switch (type)
@@ -811,7 +811,7 @@ namespace Agilent.ObtPhysics
                     default:
                         break;
                 }
-                // Every source in PIM_TriggerSryce has a case above, so capabilities is set before
+                // Every source in PIM_TriggerSources has a case above, so capabilities is set before
                 // this line. A new source added to the array also needs a case.
                 capabilities.TrigerName = type.ToString();
             }
@@ -827,7 +827,7 @@ namespace Agilent.ObtPhysics
             }
 
             trigCapability.SupportedDIFs = supportedDifs;
-            trigCapability.SupportedTriggers = PIM_TriggerSryce;
+            trigCapability.SupportedTriggers = PIM_TriggerSources;
 
             // The trigger container takes the first DIF's name, "DIF10", so its position in the
             // list matters.
@@ -998,11 +998,11 @@ namespace Agilent.ObtPhysics
             // any other ID is ignored, but true is still returned.
             string id = headerString.Split(new char[] { ',' })[0];
 
-            if (id.Equals(m_HeadwareIDForWDIF))
+            if (id.Equals(m_HardwareIDForWDIF))
             {
                 m_HeaderString[0] = headerString;
             }
-            else if (id.Equals(m_HeadwareIDForDownConverter))
+            else if (id.Equals(m_HardwareIDForDownConverter))
             {
                 m_HeaderString[1] = headerString;
             }
@@ -1057,20 +1057,20 @@ namespace Agilent.ObtPhysics
         {
             // The cal file is named by its number alone, inside the current working directory. It
             // is written only if a value exists in memory.
-            string curDir = Directory.GetCurrentDirectory() + "\\" + fileN.ToString();
+            string filePath = Directory.GetCurrentDirectory() + "\\" + fileN.ToString();
             if (CalData.ContainsKey(fileN))
             {
-                PimVirtualModuleUtility.WriteCalFile(curDir, CalData[fileN]);
+                PimVirtualModuleUtility.WriteCalFile(filePath, CalData[fileN]);
             }
         }
 
         public void ReadCalFile(int fileN)
         {
-            string curDir = Directory.GetCurrentDirectory() + "\\" + fileN.ToString();
-            if (File.Exists(curDir))
+            string filePath = Directory.GetCurrentDirectory() + "\\" + fileN.ToString();
+            if (File.Exists(filePath))
             {
                 double[] values = new double[0];
-                PimVirtualModuleUtility.ReadCalFile(curDir, out values);
+                PimVirtualModuleUtility.ReadCalFile(filePath, out values);
 
                 if (CalData.ContainsKey(fileN))
                 {
@@ -1125,18 +1125,18 @@ namespace Agilent.ObtPhysics
                     CalData[fileN].CopyTo(newValues, 0);
                     CalData.Remove(fileN);
                     CalData.Add(fileN, newValues);
-                    this.SetRangleValues(fileN, startindex, endindex, values);
+                    this.SetRangeValues(fileN, startindex, endindex, values);
                 }
                 else
                 {
-                    this.SetRangleValues(fileN, startindex, endindex, values);
+                    this.SetRangeValues(fileN, startindex, endindex, values);
                 }
             }
             else
             {
                 double[] newValues = new double[endindex + 1];
                 CalData.Add(fileN, newValues);
-                this.SetRangleValues(fileN, startindex, endindex, values);
+                this.SetRangeValues(fileN, startindex, endindex, values);
             }
             return true;
         }
@@ -1303,13 +1303,13 @@ namespace Agilent.ObtPhysics
         {
             // Label i is paired with value i, so the file must not hold more values than
             // HardwareStatisticsList has labels.
-            string[] temp = PimVirtualModuleUtility.GetHardwareStatisticsList(Directory.GetCurrentDirectory()+"\\ReceiverHardwareStatistics.txt").Split(',');
-            ArrayList res = new ArrayList();
-            for (int i = 0; i < temp.Length; i++)
+            string[] strStatistics = PimVirtualModuleUtility.GetHardwareStatisticsList(Directory.GetCurrentDirectory()+"\\ReceiverHardwareStatistics.txt").Split(',');
+            ArrayList statisticsList = new ArrayList();
+            for (int i = 0; i < strStatistics.Length; i++)
             {
-                res.Add("Receiver " + HardwareStatisticsList[i] + temp[i]);
+                statisticsList.Add("Receiver " + HardwareStatisticsList[i] + strStatistics[i]);
             }
-            return res;
+            return statisticsList;
         }
 
         public void StoreHardwareStatistics()
@@ -1623,7 +1623,7 @@ namespace Agilent.ObtPhysics
             return m_ListOfThermometers;
         }
 
-        private void SetRangleValues(int fileN, int startindex, int endindex, double[] values)
+        private void SetRangeValues(int fileN, int startindex, int endindex, double[] values)
         {
             // endindex is exclusive here.
             for (int i = startindex; i < endindex; i++)
@@ -2005,12 +2005,12 @@ namespace Agilent.ObtPhysics
                 acqres.ActualSamplePeriod = 1.0 / ComputeSampleRate(acqconfig.IFBW, acqconfig.SampleRate);
                 for (int j = 0; j < m_Config.Acquisitions[i].NumPowerAccumulations; j++)
                 {
-                    double rsla1 = PreviewIfBandwidth(m_Config.Acquisitions[i].PowerAccumulations[j].IFBW, m_Config.Acquisitions[i].PowerAccumulations[j].SampleRate);
-                    m_Result.Acquisitions[i].PwrAccResults[j].ActualIFBW = rsla1;
-                    double unconverted = ComputeSampleRate(m_Config.Acquisitions[i].PowerAccumulations[j].IFBW,
+                    double actualIFBW = PreviewIfBandwidth(m_Config.Acquisitions[i].PowerAccumulations[j].IFBW, m_Config.Acquisitions[i].PowerAccumulations[j].SampleRate);
+                    m_Result.Acquisitions[i].PwrAccResults[j].ActualIFBW = actualIFBW;
+                    double sampleRate = ComputeSampleRate(m_Config.Acquisitions[i].PowerAccumulations[j].IFBW,
                             m_Config.Acquisitions[i].PowerAccumulations[j].SampleRate);
-                    double rsla = 1.0 / unconverted;
-                    m_Result.Acquisitions[i].PwrAccResults[j].ActualSamplePeriod = rsla;
+                    double actualSamplePeriod = 1.0 / sampleRate;
+                    m_Result.Acquisitions[i].PwrAccResults[j].ActualSamplePeriod = actualSamplePeriod;
                     // One -20 value per power accumulation, laid out flat across all acquisitions
                     // in order. The buffer is sized by SetDataBufferSize at initiate.
                     m_Result.Signal.DefaultData[next] = -20.0;

@@ -117,9 +117,9 @@ namespace Agilent.ObtPhysics
 
         #region CRFSPlay
 
-        private const string m_HeadwareIDForBBG = "14";
+        private const string m_HardwareIDForBBG = "14";
 
-        private const string m_HeadwareIDForModulator = "15";
+        private const string m_HardwareIDForModulator = "15";
 
         private string[] m_HeaderString = new string[] { "14,0,E441060105,00031000000,00,0,BBG,0,0", "15,0,E441060106,00031000000,00,0,Modulator,0,0" };
 
@@ -260,13 +260,13 @@ namespace Agilent.ObtPhysics
         {
             // The keys are copied out before Clear, so the returned list still names every removed
             // ID.
-            List<string> str = new List<string>();
-            foreach (KeyValuePair<string, double> ss in m_arbSequence)
+            List<string> ids = new List<string>();
+            foreach (KeyValuePair<string, double> entry in m_arbSequence)
             {
-                str.Add(ss.Key);
+                ids.Add(entry.Key);
             }
             m_arbSequence.Clear();
-            return str.AsEnumerable <string>();
+            return ids.AsEnumerable<string>();
         }
 
         public bool ContainsArb(string id)
@@ -304,13 +304,13 @@ namespace Agilent.ObtPhysics
             // The first comma-separated field selects the slot: "14" replaces the BBG header and
             // "15" replaces the Modulator header. Any other ID is ignored, but the method still
             // returns true.
-            var hidstr = headerString.Split(',');
-            var id = hidstr[0];
-            if (id.Equals(m_HeadwareIDForBBG))
+            var headerFields = headerString.Split(',');
+            var id = headerFields[0];
+            if (id.Equals(m_HardwareIDForBBG))
             {
                 m_HeaderString[0] = headerString;
             }
-            else if (id.Equals(m_HeadwareIDForModulator))
+            else if (id.Equals(m_HardwareIDForModulator))
             {
                 m_HeaderString[1] = headerString;
             }
@@ -432,7 +432,7 @@ namespace Agilent.ObtPhysics
             }
             return true;
         }
-        private void SetRangleValues(int fileN, int startindex, int endindex, double[] values)
+        private void SetRangeValues(int fileN, int startindex, int endindex, double[] values)
         {
             // endindex is exclusive, so values must hold at least endindex - startindex items, and
             // values[0] lands at startindex.
@@ -454,18 +454,18 @@ namespace Agilent.ObtPhysics
                     CalData[fileN].CopyTo(newArray, 0);
                     CalData.Remove(fileN);
                     CalData.Add(fileN, newArray);
-                    SetRangleValues(fileN, startindex, endindex, values);
+                    SetRangeValues(fileN, startindex, endindex, values);
                 }
                 else
                 {
-                    SetRangleValues(fileN, startindex, endindex, values);
+                    SetRangeValues(fileN, startindex, endindex, values);
                 }
             }
             else
             {
                 double[] calValue = new double[endindex+1];
                 CalData.Add(fileN, calValue);
-                SetRangleValues(fileN, startindex, endindex, values);
+                SetRangeValues(fileN, startindex, endindex, values);
             }
             return true;
         }
@@ -513,22 +513,22 @@ namespace Agilent.ObtPhysics
 
         public IDictionary<int, string> GetAlignments(bool userOnly)
         {
-            Dictionary<int, string> aligments = new Dictionary<int,string>();
-            aligments.Add(1, "FirstSourceCal");
-            aligments.Add(2, "SecondSourceCal");
-            return aligments;
+            Dictionary<int, string> alignments = new Dictionary<int,string>();
+            alignments.Add(1, "FirstSourceCal");
+            alignments.Add(2, "SecondSourceCal");
+            return alignments;
         }
 
         public IDictionary<int, AlignmentInstanceInformation> GetAlignmentInfos(bool userOnly)
         {
-            Dictionary<int, AlignmentInstanceInformation> aligmentinfos = new Dictionary<int, AlignmentInstanceInformation>();
-            aligmentinfos.Add(1, 
+            Dictionary<int, AlignmentInstanceInformation> alignmentInfos = new Dictionary<int, AlignmentInstanceInformation>();
+            alignmentInfos.Add(1, 
                 new AlignmentInstanceInformation() 
                 {AlignmentID = 1, AlignmentName = "FirstSourceCal"});
-            aligmentinfos.Add(2,
+            alignmentInfos.Add(2,
                 new AlignmentInstanceInformation()
                 { AlignmentID = 2, AlignmentName = "SecondSourceCal" });
-            return aligmentinfos;
+            return alignmentInfos;
         }
 
         public bool RunSingleAlignment(int calId, int setup)
@@ -742,7 +742,7 @@ namespace Agilent.ObtPhysics
 
         #region CalFileIds
 
-        private Hashtable m_calibraionFileMap;
+        private Hashtable m_calibrationFileMap;
         private List<int> m_calibrationFileIds;
 
         private static FileIDAndNameMapping[] SourceCalibrationFileMapping = new FileIDAndNameMapping[]
@@ -756,11 +756,11 @@ namespace Agilent.ObtPhysics
         {
             // Both the map and the ID list are built on the first call and cached. Later calls
             // return them unchanged, even when a different prefix is passed.
-            if (m_calibraionFileMap == null)
+            if (m_calibrationFileMap == null)
             {
                 GetTableInformation(prefix);
             }
-            return m_calibraionFileMap;
+            return m_calibrationFileMap;
         }
 
         public List<int> GetCalFileIds(int pimCalFileOffsetMinimum, string prefix)
@@ -774,7 +774,7 @@ namespace Agilent.ObtPhysics
 
         private void GetTableInformation(string prefix)
         {
-            m_calibraionFileMap = new Hashtable();
+            m_calibrationFileMap = new Hashtable();
             m_calibrationFileIds = new List<int>();
             foreach (FileIDAndNameMapping fileidandname in SourceCalibrationFileMapping)
             {
@@ -782,7 +782,7 @@ namespace Agilent.ObtPhysics
                 // becomes "P_Src_Ref_Dac_Nom_Vernier".
                 string fileAlias = string.Format("{0}{1}{2}", prefix, "_", fileidandname.FileName);
 
-                m_calibraionFileMap.Add(fileidandname.FileID, fileAlias);
+                m_calibrationFileMap.Add(fileidandname.FileID, fileAlias);
                 m_calibrationFileIds.Add(fileidandname.FileID);
             }
         }
