@@ -155,7 +155,7 @@ namespace Agilent.ObtPhysics
 
                 if ((m_LatchDef.SizeInBits % 8) != 0)
                 {
-                    int maskValue = m_LatchDef.SizeInBits < 32 ? (int)((1<<m_LatchDef.SizeInBits)-1) : -1;
+                    int maskValue = m_LatchDef.SizeInBits < 32 ? (1<<m_LatchDef.SizeInBits)-1 : -1;
                     value &= maskValue;
 
                 }

@@ -324,14 +324,14 @@ namespace Agilent.ObtPhysics
                     {
                         string line = sr.ReadLine();
                         string[] words = line.Split(separator, StringSplitOptions.RemoveEmptyEntries);
-                        period = double.Parse((words[0]).Trim());
+                        period = double.Parse(words[0].Trim());
                     }
                 }
                 catch (Exception e)
                 {
                     // Any read or parse failure, including an empty file where ReadLine returns
                     // null, is rethrown as a plain Exception carrying only the message text.
-                    throw new Exception("An exception occurred while processing the file:" + e.Message.ToString());
+                    throw new Exception("An exception occurred while processing the file:" + e.Message);
                 }
             }
             else
@@ -534,7 +534,7 @@ namespace Agilent.ObtPhysics
 
         public double ScaleFactor
         {
-            get { return (double)(1 * 1); }
+            get { return 1; }
         }
 
         public int DeepCapCnt
@@ -568,7 +568,7 @@ namespace Agilent.ObtPhysics
         {
             get
             {
-                return (double)30E6; // 30MHz, a number is taken from 89600V
+                return 30E6; // 30MHz, a number is taken from 89600V
             }
         }
 
@@ -685,8 +685,8 @@ namespace Agilent.ObtPhysics
                 HWCapablitiesUtility.GetCapabilitiesByParsingXml(System.Reflection.Assembly.GetExecutingAssembly(), ref hwCapabilities, hwConstructInfo);
 
                 hwCapabilities.SignalInputs = SignalInputs;
-                hwCapabilities.MinFreq = (double)5.5E+7; //5.5 MHz for low band, and this value could change depending on harmonic mixing or external LO setting
-                hwCapabilities.MaxFreq = (double)6.08E+9; //The harmnic numbers for a given LO freq setup can be used to increase the max freq, but 6.08 GHz is the non-harmonic max
+                hwCapabilities.MinFreq = 5.5E+7; //5.5 MHz for low band, and this value could change depending on harmonic mixing or external LO setting
+                hwCapabilities.MaxFreq = 6.08E+9; //The harmnic numbers for a given LO freq setup can be used to increase the max freq, but 6.08 GHz is the non-harmonic max
                 hwCapabilities.HwReportedOptions = new string[] { "BTS", "MSS" }; //hardware reported option which may not be in the confirmed assembly.
 
                 return;
@@ -699,8 +699,8 @@ namespace Agilent.ObtPhysics
                 HWCapablitiesUtility.GetCapabilitiesByParsingXml(System.Reflection.Assembly.GetExecutingAssembly(), ref hwCapabilities, hwConstructInfo);
 
                 hwCapabilities.SignalInputs = SignalInputs;
-                hwCapabilities.MinFreq = (double)5.5E+7; //5.5 MHz for low band, and this value could change depending on harmonic mixing or external LO setting
-                hwCapabilities.MaxFreq = (double)6.08E+9; //The harmnic numbers for a given LO freq setup can be used to increase the max freq, but 6.08 GHz is the non-harmonic max
+                hwCapabilities.MinFreq = 5.5E+7; //5.5 MHz for low band, and this value could change depending on harmonic mixing or external LO setting
+                hwCapabilities.MaxFreq = 6.08E+9; //The harmnic numbers for a given LO freq setup can be used to increase the max freq, but 6.08 GHz is the non-harmonic max
                 hwCapabilities.HwReportedOptions = new string[] { "BTS", "MSS" }; //hardware reported option which may not be in the confirmed assembly.
 
                 return;
@@ -761,7 +761,7 @@ namespace Agilent.ObtPhysics
                             DelaySupported = false,
                             GlitchMaskSupported = false,
                             HoldoffSupported = true,
-                            HoldoffMin = (double)0,
+                            HoldoffMin = 0,
                             HoldoffMax = MaxHoldoff,
                             LevelSupported = false,
                             SlopeSupported = false
@@ -775,11 +775,11 @@ namespace Agilent.ObtPhysics
                         capabilities = new ExtFrontTriggerCapabilities()
                         {
                             DelaySupported = true,
-                            DelayMin = (double)0,
+                            DelayMin = 0,
                             DelayMax = MaxDelay,
                             GlitchMaskSupported = false,
                             HoldoffSupported = true,
-                            HoldoffMin = (double)0,
+                            HoldoffMin = 0,
                             HoldoffMax = MaxHoldoff,
                             LevelSupported = true,
                             LevelMin = MinTriggerLevel,
@@ -794,10 +794,10 @@ namespace Agilent.ObtPhysics
                         capabilities = new RFBurstTriggerCapabilities()
                         {
                             DelaySupported = true,
-                            DelayMin = (double)0,
+                            DelayMin = 0,
                             DelayMax = MaxDelay,
                             GlitchMaskSupported = true,
-                            GlitchMaskMin = (double)0,
+                            GlitchMaskMin = 0,
                             GlitchMaskMax = MaxGlitchMask,
                             HoldoffSupported = false,
                             LevelSupported = true,
@@ -838,8 +838,8 @@ namespace Agilent.ObtPhysics
             ref_capability.ExtRefPulseCapable = false;
             ref_capability.IsExtRefLockBWPathWideAvailable = true;
             ref_capability.IsExtRefLockBWPathXWideAvailable = false;
-            ref_capability.MaxExtRefFreq = (double)50e6;
-            ref_capability.MinExtRefFreq = (double)1e6;
+            ref_capability.MaxExtRefFreq = 50e6;
+            ref_capability.MinExtRefFreq = 1e6;
             // When this PIM does not control the reference, it reports no selectable reference
             // sources at all.
             if (m_WillControlReference)
@@ -872,10 +872,10 @@ namespace Agilent.ObtPhysics
         /// <param name="hwCapability"></param>
         private void SetHWCapabilities(HWCapabilitiesContainer hwCapability)
         {
-            hwCapability.MinFreq = (double)5.5E+7;
-            hwCapability.MaxFreq = (double)6.08E+9;
-            hwCapability.MaxIFBWFlat = (double)160.0E+6;
-            hwCapability.MinIFBWFlat = (double)1.0E+6;
+            hwCapability.MinFreq = 5.5E+7;
+            hwCapability.MaxFreq = 6.08E+9;
+            hwCapability.MaxIFBWFlat = 160.0E+6;
+            hwCapability.MinIFBWFlat = 1.0E+6;
 
             // Min and max are equal, so the only accepted external reference is 10 MHz.
             hwCapability.MinExtRefFreq = 1e7;
@@ -903,8 +903,8 @@ namespace Agilent.ObtPhysics
             hwCapability.UWPreampPresent = false;
             hwCapability.RFPreselectorHWPresent = false;
             hwCapability.TGPresent = false;
-            hwCapability.MinIFGain = (double)0.0;
-            hwCapability.MaxIFGain = (double)0.0;
+            hwCapability.MinIFGain = 0.0;
+            hwCapability.MaxIFGain = 0.0;
             hwCapability.DCInputCoupling = false;
             hwCapability.ACInputCoupling = true;
 
@@ -919,13 +919,13 @@ namespace Agilent.ObtPhysics
                 difCapability.IFType = difType;
                 difCapability.MaxIFBw = maxBw;
                 // The sample rate is fixed at 30e6 for every DIF: min and max are equal.
-                difCapability.MaxSampleRate = (double)30.0E6;
-                difCapability.MinSampleRate = (double)30.0E6;
+                difCapability.MaxSampleRate = 30.0E6;
+                difCapability.MinSampleRate = 30.0E6;
                 difCapability.MinIQPoints = 16;
                 difCapability.MaxIQPoints = maxIQPoints;
                 difCapability.MinCaptureSamples = 16;
                 difCapability.MaxCaptureSamples = maxCaptureSamples;
-                difCapability.MaxCaptureSamples64 = 268435456;
+                difCapability.MaxCaptureSamples64 = maxCaptureSamples;
                 string[] supportedAcquisitionRequests = { "IQPairs" };
 
                 difCapability.SupportedAcquisitionRequests = supportedAcquisitionRequests;
@@ -978,7 +978,7 @@ namespace Agilent.ObtPhysics
                  }; //$NON-NLS-1$
                 difCapability.SupportedCaptureBitPacking = supportedCaptureBitPacking;
                 difCapability.MaxCenterFrequency = 6.079999995E9;
-                difCapability.MinCenterFrequency = (double)5.5000005E7;
+                difCapability.MinCenterFrequency = 5.5000005E7;
         }
 
         public bool IsOpen
@@ -1012,7 +1012,6 @@ namespace Agilent.ObtPhysics
 
         public bool GetAssemblyHeader(out string[] headerString)
         {
-            headerString = new string[2];
             headerString = m_HeaderString;
             return true;
         }
@@ -1069,8 +1068,7 @@ namespace Agilent.ObtPhysics
             string filePath = Directory.GetCurrentDirectory() + "\\" + fileN.ToString();
             if (File.Exists(filePath))
             {
-                double[] values = new double[0];
-                PimVirtualModuleUtility.ReadCalFile(filePath, out values);
+                PimVirtualModuleUtility.ReadCalFile(filePath, out double[] values);
 
                 if (CalData.ContainsKey(fileN))
                 {
@@ -1254,7 +1252,7 @@ namespace Agilent.ObtPhysics
         {
             // m_LatchContainer is filled only by GetSupportedLatchNames, so that must be called
             // before any latch lookup.
-            return (IPimLatchAccess)(m_LatchContainer[new LatchDef(latchName)]);
+            return m_LatchContainer[new LatchDef(latchName)];
         }
 
         public IEnumerable<int> GetSupportedCalFiles()
@@ -1274,9 +1272,8 @@ namespace Agilent.ObtPhysics
         public IDictionary<string, double> GetAllTestPoints()
         {
             Dictionary<string, double> abusMeasDict = new Dictionary<string, double>();
-            string[] abusNodeNames = { };
             // Dictionary.Add throws if the node list contains a name twice.
-            abusNodeNames = PimVirtualModuleUtility.GetABusNodeNames(typeof(ReceiverABusNode)).Split(',');
+            string[] abusNodeNames = PimVirtualModuleUtility.GetABusNodeNames(typeof(ReceiverABusNode)).Split(',');
             for (int i = 0; i < abusNodeNames.Length; i++)
             {
                 abusMeasDict.Add(abusNodeNames[i], this.MeasureABus(abusNodeNames[i], 800, 1, 0, 1)[0]);
@@ -1382,7 +1379,7 @@ namespace Agilent.ObtPhysics
             {
                 if (destination.Data.DataType == Agilent.SAPhysics.DSPSignal.DataType.Double)
                 {
-                    destination.Data.Buffer.SetValue((double)TESTDATA[index], destinationIndex + index);
+                    destination.Data.Buffer.SetValue(TESTDATA[index], destinationIndex + index);
                 }
                 else
                 {
@@ -1408,8 +1405,8 @@ namespace Agilent.ObtPhysics
             {
                 if (destination.Data.DataType == Agilent.SAPhysics.DSPSignal.DataType.Double)
                 {
-                    destination.Data.Buffer.SetValue((double)scale, destinationIndex + index * 2);
-                    destination.Data.Buffer.SetValue((double)outputVoltage, destinationIndex + (index * 2 + 1));
+                    destination.Data.Buffer.SetValue(scale, destinationIndex + index * 2);
+                    destination.Data.Buffer.SetValue(outputVoltage, destinationIndex + (index * 2 + 1));
                 }
                 else
                 {
@@ -1558,7 +1555,7 @@ namespace Agilent.ObtPhysics
         {
             // u1 is uniform in [-1, 1). The sign split and Abs recombine to the same value, so the
             // result is 0.7071 * noiseVoltage * u1.
-            double u1 = 2 * (((double)this.m_RandomNumberGenerator.NextDouble() / 1.0) - .5);
+            double u1 = 2 * (this.m_RandomNumberGenerator.NextDouble() - .5);
             double negativeOrPositive = 0.0;
 
             if (u1 < 0)
@@ -1776,7 +1773,6 @@ namespace Agilent.ObtPhysics
                         {
                             evenSamples = true;
                             sampleRate = dacRate;
-                            acquisitionBW = acquisitionBW;
                         }
                         else
                         {
@@ -1785,7 +1781,6 @@ namespace Agilent.ObtPhysics
                                 evenSamples = true;
                                 filterType = FilterShapeSelect.RAISEDCOS;
                                 sampleRate = dacRate;
-                                acquisitionBW = acquisitionBW;
                                 double newBw = acquisitionBW / dacRate;
                                 // The raised cosine roll-off takes up the bandwidth not used at
                                 // the full rate. For example, 100e6 at 200e6 gives alpha 0.5.
@@ -1887,7 +1882,7 @@ namespace Agilent.ObtPhysics
             // Writes 10 * Decimation copies of TESTDATA[3] as doubles, whatever the buffer type.
             for (int index = 0; index < SIMULATED_TEST_DATA_SIZE * m_PowAcqResolvedSettings.Decimation; index++)
             {
-                destination.Data.Buffer.SetValue((double)TESTDATA[3], destinationIndex + index);
+                destination.Data.Buffer.SetValue(TESTDATA[3], destinationIndex + index);
             }
         }
 
@@ -1952,7 +1947,7 @@ namespace Agilent.ObtPhysics
             {
                 int numberOfAcqPoints = config.Acquisitions[i].AdjustedPoints;
                 //capture memory is consumed in powers of 2 for each measurement
-                capturedMemory += (ulong)(Math.Pow(2, Math.Ceiling(Math.Log((double)numberOfAcqPoints, 2))));
+                capturedMemory += (ulong)(Math.Pow(2, Math.Ceiling(Math.Log(numberOfAcqPoints, 2))));
                 if (capturedMemory > availableMemory)
                 {
                     // The index in the message is 1-based.
@@ -2066,7 +2061,7 @@ namespace Agilent.ObtPhysics
 
                     m_SequencePreparedDelegate = m_Config.SequencePreparedMethod;
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     ret = SacqReturnCODE.ErrorPimSpecific;
                 }
@@ -2191,8 +2186,6 @@ namespace Agilent.ObtPhysics
 
                 if (m_inputs.UseExternalSwitchBox)
                 {
-                    int extInSw = (int)m_inputs.ExternalRxInSwitch;
-
                     // The switch box may adjust all four values in place. The trace line is
                     // written only when it reports that it auto-ranged.
                     if (Mpa.GetRxPreampAutoRange(m_inputs.CenterFrequency, ref m_InputPower, ref m_Peak2avgRatio, ref m_MixerLevelOffset, ref m_MpaPreampLevel))

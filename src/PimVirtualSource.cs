@@ -128,7 +128,7 @@ namespace Agilent.ObtPhysics
             // Every entry of the caller's array is given a 1 ms settle time.
             for (int i = 0; i < sourceSettleTimes.Length; i++ )
             {
-                sourceSettleTimes[i] = (float)(0.001f);
+                sourceSettleTimes[i] = 0.001f;
             }
         }
 
@@ -177,12 +177,10 @@ namespace Agilent.ObtPhysics
 
             if (m_param.UseExternalSwitchBox)
             {
-                bool gpsOut = m_param.UseExternalGpsOut;
-
                 var externalSetting = new MpaTxUserSetting();
                 externalSetting.TxAmpCorrection = step.ExternalTxAmpCorrection;
                 externalSetting.TxOutOn = step.ExternalTxOutOn;
-                externalSetting.UseGpsOut = gpsOut;
+                externalSetting.UseGpsOut = m_param.UseExternalGpsOut;
                 externalSetting.TddMode = m_param.ExternalSwitchBoxTddMode;
 
                 externalSetting.Frequency = step.Frequency;
@@ -319,10 +317,9 @@ namespace Agilent.ObtPhysics
 
         public bool GetAssemblyHeader(out string[] headerString)
         {
-            headerString = new string[2];
-                // This returns the internal array itself, so a caller that writes into it changes
-                // the stored headers.
-                headerString = m_HeaderString;
+            // This returns the internal array itself, so a caller that writes into it changes the
+            // stored headers.
+            headerString = m_HeaderString;
             return true;
         }
 
@@ -392,8 +389,7 @@ namespace Agilent.ObtPhysics
             // A missing file leaves any values already held for this number unchanged.
             if (File.Exists(filePath))
             {
-                double[] calValue = new double[0];
-                PimVirtualModuleUtility.ReadCalFile(filePath, out calValue);
+                PimVirtualModuleUtility.ReadCalFile(filePath, out double[] calValue);
                 if (CalData.ContainsKey(fileN))
                 {
                     CalData[fileN] = calValue;
@@ -602,20 +598,19 @@ namespace Agilent.ObtPhysics
         public IDictionary<string, double> GetAllTestPoints()
         {
             Dictionary<string, double> testPoints = new Dictionary<string, double>();
-            string[] pointNames = new string[0];
-            pointNames = PimVirtualModuleUtility.GetABusNodeNames(typeof(SourceABusNode)).Split(',');
+            string[] pointNames = PimVirtualModuleUtility.GetABusNodeNames(typeof(SourceABusNode)).Split(',');
             for (int p = 0; p < pointNames.Length; p++)
             {
                 // Dictionary.Add throws if a node name repeats. The sample period, averages and
                 // point counts passed in do not affect the fixed readings.
-                testPoints.Add(pointNames[p], (MeasureABus(pointNames[p], 800, 1, 0, 1))[0]);
+                testPoints.Add(pointNames[p], MeasureABus(pointNames[p], 800, 1, 0, 1)[0]);
             }
             return testPoints;
         }
 
         public double MeasureTestPoint(string Name)
         {
-            return (MeasureABus(Name, 800, 1, 0, 1))[0];
+            return MeasureABus(Name, 800, 1, 0, 1)[0];
         }
 
         private double[] MeasureABus(string Name, int SamplePeriod, int Averages, int Ignore, int Points)
@@ -839,10 +834,10 @@ namespace Agilent.ObtPhysics
                         m_HWSettingForCalibration.IQRmsTarget = input;
                     break;               
                 case "SetIdataInput":
-                        m_HWSettingForCalibration.DacConstantI = (double)temp;
+                        m_HWSettingForCalibration.DacConstantI = temp;
                     break;
                 case "SetQdataInput":
-                        m_HWSettingForCalibration.DacConstantQ = (double)temp;
+                        m_HWSettingForCalibration.DacConstantQ = temp;
                     break;
                 case "SetFrequencyOffset":
                         m_HWSettingForCalibration.CenterFrequency = input;
@@ -861,34 +856,34 @@ namespace Agilent.ObtPhysics
             switch (cmd)
             {
                 case "GetFeldsparIGain":
-                    temp = (double)m_HWSettingForCalibration.FeldsparIGain;
+                    temp = m_HWSettingForCalibration.FeldsparIGain;
                     break;
                 case "GetFeldsparQGain":
-                    temp = (double)m_HWSettingForCalibration.FeldsparQGain;
+                    temp = m_HWSettingForCalibration.FeldsparQGain;
                     break;
                 case "GetIdacGain":
-                    temp = (double)m_HWSettingForCalibration.IGainDac;
+                    temp = m_HWSettingForCalibration.IGainDac;
                     break;
                 case "GetQdacGain":
-                    temp = (double)m_HWSettingForCalibration.QGainDac;
+                    temp = m_HWSettingForCalibration.QGainDac;
                     break;
                 case "GetIOffset":
-                    temp = (double)m_HWSettingForCalibration.IDacOffset;
+                    temp = m_HWSettingForCalibration.IDacOffset;
                     break;
                 case "GetQOffset":
-                    temp = (double)m_HWSettingForCalibration.QDacOffset;
+                    temp = m_HWSettingForCalibration.QDacOffset;
                     break;                
                 case "GetImbalance":
-                    temp = (double)m_HWSettingForCalibration.IQImbalance;
+                    temp = m_HWSettingForCalibration.IQImbalance;
                     break;
                 case "GetTargetRmsAtSpitfire":
-                    temp = (double)m_HWSettingForCalibration.IQRmsTarget;
+                    temp = m_HWSettingForCalibration.IQRmsTarget;
                     break;                
                 case "GetIdataInput":
-                    temp = (double)m_HWSettingForCalibration.DacConstantI;
+                    temp = m_HWSettingForCalibration.DacConstantI;
                     break;
                 case "GetQdataInput":
-                    temp = (double)m_HWSettingForCalibration.DacConstantQ;
+                    temp = m_HWSettingForCalibration.DacConstantQ;
                     break;                
             }
             return temp;
@@ -966,7 +961,7 @@ namespace Agilent.ObtPhysics
                 Hashtable capabilities = new Hashtable(7);
                 // 4 × 1024³ = 4294967296 bytes, the same size that GetCapabilities reports. Keep
                 // the two values in step.
-                capabilities.Add("ArbMemorySizeBytes", (ulong)4L * (ulong)1024L * (ulong)1024L * (ulong)1024L);
+                capabilities.Add("ArbMemorySizeBytes", 4UL * 1024 * 1024 * 1024);
                 capabilities.Add("ArbSampleRateMaximum", 2.0e8);
                 capabilities.Add("ListSequence", true);
                 capabilities.Add("PowerSearch", false);
